@@ -1,0 +1,10 @@
+namespace SecretQR.Shared.Components
+{
+    public class _Imports
+    {
+
+        protected void Execute()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SecretQR.Components
+{
+    /// <summary>
+    /// Renders no output.
+    /// </summary>
+    public class TestRoot : Microsoft.AspNetCore.Components.ComponentBase
+    {
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using Foundation;
+using Microsoft.AspNetCore.Components.WebView.Maui;
+using WebKit;
+using UIKit;
+using CoreGraphics;
+
+namespace SecretQR;
+
+/// <summary>
+/// Supplies the WKWebView for BlazorWebView so its configuration is fixed before the view exists; a
+/// configuration is read only at creation.
+/// </summary>
+public class CustomBlazorWebViewHandler : BlazorWebViewHandler
+{
+    protected override WKWebView CreatePlatformView()
+    {
+        try
+        {
+            var configuration = new WKWebViewConfiguration();
+
+            // Enable JavaScript
+            configuration.DefaultWebpagePreferences = new WKWebpagePreferences()
+            {
+                AllowsContentJavaScript = true
+            };
+
+            // Enable inline media playback
+            configuration.AllowsInlineMediaPlayback = true;
+            // None lets audio and video start from script without a user tap.
+            configuration.MediaTypesRequiringUserActionForPlayback = WKAudiovisualMediaTypes.None;
+
+            var webView = new WKWebView(CGRect.Empty, configuration);
+
+            // Clear background with Opaque false lets the page background show through instead of
+            // a white frame.
+            webView.BackgroundColor = UIColor.Clear;
+            webView.Opaque = false;
+
+            // Debugging desteği
+            if (OperatingSystem.IsIOSVersionAtLeast(16, 4))
+            {
+                try
+                {
+                    // Key-value coding sets the inspectable flag at runtime, and a failure here
+                    // only skips debugging.
+                    webView.SetValueForKey(NSNumber.FromBoolean(true), new NSString("inspectable"));
+                }
+                catch (Exception)
+                {
+                    // Inspector desteği bulunmuyor olabilir, normal devam et
+                }
+            }
+
+            return webView;
+        }
+        catch (Exception)
+        {
+            throw;
+        }
+    }
+
+    protected override void ConnectHandler(WKWebView platformView)
+    {
+        try
+        {
+            base.ConnectHandler(platformView);
+        }
+        catch (Exception)
+        {
+            throw;
+        }
+    }
+}

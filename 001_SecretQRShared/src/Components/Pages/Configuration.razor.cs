@@ -823,7 +823,7 @@ public class Configuration : ComponentBase
             var cultureChanged = selectedLanguage != Localization.CurrentLanguage;
             // The language is saved as the default even when it hasn't changed. That keeps the
             // stored default in step with the current language.
-            Localization.SetLanguage(selectedLanguage, saveAsDefault: true);
+            Localization.SetLanguage(selectedLanguage, save: true);
 
             if (cultureChanged)
             {

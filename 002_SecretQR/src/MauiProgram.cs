@@ -34,6 +34,10 @@ public static class MauiProgram
 
 			// BlazorWebView設定
 			builder.Services.AddMauiBlazorWebView();
+#if IOS
+			builder.ConfigureMauiHandlers(handlers =>
+				handlers.AddHandler<Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebView, CustomBlazorWebViewHandler>());
+#endif
 			Console.WriteLine("MauiProgram: BlazorWebView追加完了");
 
 			// QRスキャナーサービス登録

@@ -53,7 +53,7 @@ internal class OutboxShare(string outbox) : IShare
     }
 
     public Task RequestAsync(ShareFileRequest request) =>
-        RequestAsync(new ShareMultipleFilesRequest(request.Title, [request.File!]));
+        RequestAsync(new ShareMultipleFilesRequest(request.Title ?? "", [request.File!]));
 
     public Task RequestAsync(ShareMultipleFilesRequest request)
     {

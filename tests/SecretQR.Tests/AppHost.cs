@@ -14,6 +14,7 @@ public static class AppHost
     public static string DataFolder { get; } = Directory.CreateTempSubdirectory("secretqr-tests").FullName;
     public static string Outbox { get; } = EssentialsStandIns.Install(DataFolder, typeof(MauiProgram).Assembly);
     public static MauiApp App { get; } = MauiProgram.CreateMauiApp();
+    public static Window Window { get; } = (Window)App.Services.GetRequiredService<IApplication>().CreateWindow(null!);
 
     public static T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
 }

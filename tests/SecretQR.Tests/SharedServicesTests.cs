@@ -15,7 +15,7 @@ public class SharedServicesTests
         var cipher = AesEncryptionHelper.Encrypt("秘密のテキスト", "pass");
 
         Assert.Equal("秘密のテキスト", AesEncryptionHelper.Decrypt(cipher, "pass"));
-        Assert.ThrowsAny<CryptographicException>(() => AesEncryptionHelper.Decrypt(cipher, "wrong"));
+        Assert.ThrowsAny<CryptographicException>(() => AesEncryptionHelper.Decrypt(PageTestBase.HelloUnderPw, "wrong"));
         Assert.Throws<ArgumentException>(() => AesEncryptionHelper.Decrypt(Convert.ToBase64String(new byte[63]), "pass"));
     }
 

@@ -1,0 +1,84 @@
+using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
+using SecretQR.Shared.Components.Pages;
+using SecretQR.Shared.Models;
+using SecretQR.Shared.Services;
+
+namespace SecretQR.Tests;
+
+public class CreationPageTests : PageTestBase
+{
+    [Fact]
+    public async Task Save_EncryptsUnderTheKey_PlainWithoutOne_AndNothingWhenEmpty()
+    {
+        await Storage.SaveAsync(new QRCodeEntry { Name = "Existing", Text = "e" });
+        var cut = Render<Creation>();
+        cut.WaitForElement("table");
+        Assert.True(Button(cut, "Save").HasAttribute("disabled"));
+        cut.Find("#qrText").Input("plain text");
+        await Button(cut, "Save").ClickAsync(new MouseEventArgs());
+        Assert.Equal("", (await Storage.GetAllAsync()).Single(e => e.Text == "plain text").EncryptedText);
+
+        await Keys.SaveKeyAsync(KeyName, "pw");
+        cut = Render<Creation>();
+        cut.WaitForElement("table");
+        cut.Find("#entryName").Input("Door");
+        cut.Find("#qrText").Input("code 1234");
+        await Button(cut, "Save").ClickAsync(new MouseEventArgs());
+
+        var saved = (await Storage.GetAllAsync()).Single(e => e.Name == "Door");
+        Assert.Equal(KeyName, saved.EncryptionKeyName);
+        Assert.Equal("code 1234", AesEncryptionHelper.Decrypt(saved.EncryptedText, "pw"));
+        Assert.Contains("<svg", cut.Find(".card-body.text-center").InnerHtml);
+    }
+
+    [Fact]
+    public async Task Delete_AsksFirst_AndEdit_KeepsTheId()
+    {
+        var entry = new QRCodeEntry { Name = "Old", Text = "1" };
+        await Storage.SaveAsync(entry);
+        var cut = Render<Creation>();
+        cut.WaitForElement("table");
+
+        cut.FindAll("a").Single(a => a.TextContent == "Edit").Click();
+        cut.Find("#entryName").Input("New");
+        await Button(cut, "Save").ClickAsync(new MouseEventArgs());
+        var edited = Assert.Single(await Storage.GetAllAsync());
+        Assert.Equal((entry.Id, "New"), (edited.Id, edited.Name));
+
+        cut.FindAll("a").Single(a => a.TextContent == "Delete").Click();
+        Assert.Contains("Delete \"New\"?", cut.Find(".modal-body").TextContent);
+        Assert.Single(await Storage.GetAllAsync());
+        await Button(cut, "Yes").ClickAsync(new MouseEventArgs());
+        Assert.Empty(await Storage.GetAllAsync());
+    }
+
+    [Fact]
+    public async Task Csv_ExportAsksThePassword_ImportReplacesEntriesEncrypted()
+    {
+        await Keys.SaveKeyAsync(KeyName, "pw");
+        await Storage.SaveAsync(new QRCodeEntry { Name = "Kept", Text = "k" });
+        var cut = Render<Creation>();
+        cut.WaitForElement("table");
+
+        Button(cut, "Export CSV").Click();
+        cut.Find(".modal input").Input("wrong");
+        await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
+        Assert.Contains("does not match", cut.Find(".modal").TextContent);
+        cut.Find(".modal input").Input("pw");
+        await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
+        var csv = await File.ReadAllTextAsync(OutboxFiles("*_SecretQR_*.csv").Last());
+        Assert.Contains("Kept,k,", csv);
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("Name,Text\nA,alpha\nB,beta\n", "in.csv"));
+        cut.WaitForElement(".modal input").Input("pw");
+        await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
+        await Button(cut, "Yes").ClickAsync(new MouseEventArgs());
+
+        var imported = await Storage.GetAllAsync();
+        Assert.Equal(["A", "B"], imported.Select(e => e.Name));
+        Assert.Equal("beta", AesEncryptionHelper.Decrypt(imported[1].EncryptedText, "pw"));
+        Assert.All(imported, e => Assert.Equal(KeyName, e.EncryptionKeyName));
+    }
+}

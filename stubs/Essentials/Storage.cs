@@ -57,13 +57,12 @@ internal class FilePreferences(string path) : IPreferences
 {
     private readonly JsonFile _file = new(path);
 
-    public bool ContainsKey(string key, string? sharedName = null) => _file.Contains(Name(key, sharedName));
-    public void Remove(string key, string? sharedName = null) => _file.Remove(Name(key, sharedName));
+    // The app names no shared containers, so every key lives in the one file.
+    public bool ContainsKey(string key, string? sharedName = null) => _file.Contains(key);
+    public void Remove(string key, string? sharedName = null) => _file.Remove(key);
     public void Clear(string? sharedName = null) => _file.Clear();
-    public void Set<T>(string key, T value, string? sharedName = null) => _file.Write(Name(key, sharedName), value);
-    public T Get<T>(string key, T defaultValue, string? sharedName = null) => _file.Read(Name(key, sharedName), defaultValue);
-
-    private static string Name(string key, string? sharedName) => sharedName is null ? key : $"{sharedName}/{key}";
+    public void Set<T>(string key, T value, string? sharedName = null) => _file.Write(key, value);
+    public T Get<T>(string key, T defaultValue, string? sharedName = null) => _file.Read(key, defaultValue);
 }
 
 internal class FileSecureStorage(string path) : ISecureStorage

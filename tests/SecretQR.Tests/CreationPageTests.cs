@@ -18,7 +18,11 @@ public class CreationPageTests : PageTestBase
         Assert.True(Button(cut, "Save").HasAttribute("disabled"));
         cut.Find("#qrText").Input("plain text");
         await Button(cut, "Save").ClickAsync(new MouseEventArgs());
+        Assert.Equal("Saved.", cut.Find(".alert.mt-3").TextContent);
         Assert.Equal("", (await Storage.GetAllAsync()).Single(e => e.Text == "plain text").EncryptedText);
+        await Button(cut, "Export CSV").ClickAsync(new MouseEventArgs());
+        Assert.Equal("The CSV was exported.", cut.Find(".alert.mt-3").TextContent);
+        Assert.False(Button(cut, "Export CSV").HasAttribute("disabled"));
 
         await Keys.SaveKeyAsync(KeyName, "pw");
         cut = Render<Creation>();
@@ -47,11 +51,13 @@ public class CreationPageTests : PageTestBase
         var edited = Assert.Single(await Storage.GetAllAsync());
         Assert.Equal((entry.Id, "New"), (edited.Id, edited.Name));
 
+        cut.FindAll("a").Single(a => a.TextContent == "Edit").Click();
         cut.FindAll("a").Single(a => a.TextContent == "Delete").Click();
         Assert.Contains("Delete \"New\"?", cut.Find(".modal-body").TextContent);
         Assert.Single(await Storage.GetAllAsync());
         await Button(cut, "Yes").ClickAsync(new MouseEventArgs());
         Assert.Empty(await Storage.GetAllAsync());
+        Assert.Equal("The entry was deleted.", cut.Find(".alert.mt-3").TextContent);
     }
 
     [Fact]
@@ -75,6 +81,7 @@ public class CreationPageTests : PageTestBase
         cut.WaitForElement(".modal input").Input("pw");
         await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
         await Button(cut, "Yes").ClickAsync(new MouseEventArgs());
+        Assert.Equal("2 entries were imported.", cut.Find(".alert.mt-3").TextContent);
 
         var imported = await Storage.GetAllAsync();
         Assert.Equal(["A", "B"], imported.Select(e => e.Name));

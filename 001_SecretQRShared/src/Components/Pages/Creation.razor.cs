@@ -895,14 +895,13 @@ public class Creation : ComponentBase
             previewShareText = shareContent;
             previewName = currentEntry.Name;
             previewPlainText = currentEntry.Text;
-            statusMessage = L["Creation_SaveSuccess"];
-            statusCss = "alert-success";
             // Entries are reloaded before ResetForm, so the list and the group suggestions include
             // the entry just saved. ResetForm also clears statusMessage, so the success message
-            // set above does not show after a successful save; only the error path keeps its
-            // message.
+            // is set after it.
             await LoadEntries();
             ResetForm();
+            statusMessage = L["Creation_SaveSuccess"];
+            statusCss = "alert-success";
         }
         catch (Exception ex)
         {
@@ -980,8 +979,6 @@ public class Creation : ComponentBase
         try
         {
             await StorageSvc.DeleteAsync(entry.Id);
-            statusMessage = L["Creation_DeleteSuccess"];
-            statusCss = "alert-success";
             await LoadEntries();
             // If the entry open in the form was just deleted, the form is reset. A later save
             // would otherwise write that Id back into storage.
@@ -989,6 +986,8 @@ public class Creation : ComponentBase
             {
                 ResetForm();
             }
+            statusMessage = L["Creation_DeleteSuccess"];
+            statusCss = "alert-success";
         }
         catch (Exception ex)
         {
@@ -1124,7 +1123,7 @@ public class Creation : ComponentBase
         return sb.ToString().TrimEnd();
     }
 
-    private void RequestExportCsv()
+    private async Task RequestExportCsv()
     {
         if (savedEntries.Count == 0)
         {
@@ -1143,10 +1142,7 @@ public class Creation : ComponentBase
         }
         else
         {
-            // The export task is not awaited. Errors are still caught inside ExportCsvCore and
-            // shown as the status message, but the page does not re-render by itself when the task
-            // completes.
-            _ = ExportCsvCore();
+            await ExportCsvCore();
         }
     }
 
@@ -1341,10 +1337,10 @@ public class Creation : ComponentBase
                 successCount++;
             }
 
-            statusMessage = string.Format(L["Creation_CsvImportSuccess"], successCount);
-            statusCss = "alert-success";
             await LoadEntries();
             ResetForm();
+            statusMessage = string.Format(L["Creation_CsvImportSuccess"], successCount);
+            statusCss = "alert-success";
         }
         catch (Exception ex)
         {

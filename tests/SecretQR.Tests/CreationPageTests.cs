@@ -45,7 +45,7 @@ public class CreationPageTests : PageTestBase
         var cut = Render<Creation>();
         cut.WaitForElement("table");
 
-        cut.FindAll("a").Single(a => a.TextContent == "Edit").Click();
+        await cut.FindAll("a").Single(a => a.TextContent == "Edit").ClickAsync(new MouseEventArgs());
         cut.Find("#entryName").Input("New");
         await Button(cut, "Save").ClickAsync(new MouseEventArgs());
         var edited = Assert.Single(await Storage.GetAllAsync());
@@ -68,7 +68,7 @@ public class CreationPageTests : PageTestBase
         var cut = Render<Creation>();
         cut.WaitForElement("table");
 
-        Button(cut, "Export CSV").Click();
+        await Button(cut, "Export CSV").ClickAsync(new MouseEventArgs());
         cut.Find(".modal input").Input("wrong");
         await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
         Assert.Contains("does not match", cut.Find(".modal").TextContent);

@@ -32,5 +32,9 @@ public abstract class PageTestBase : BunitContext
     protected static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> cut, string text) where T : IComponent =>
         cut.FindAll("button").Single(b => b.TextContent.Trim() == text);
 
-    protected static string[] OutboxFiles(string pattern) => Directory.GetFiles(AppHost.Outbox, pattern);
+    /// <summary>
+    /// The outbox files in name order; each name starts with its time stamp, so the last is the newest.
+    /// </summary>
+    protected static string[] OutboxFiles(string pattern) =>
+        Directory.GetFiles(AppHost.Outbox, pattern).Order(StringComparer.Ordinal).ToArray();
 }

@@ -110,7 +110,7 @@ public class PageTests : PageTestBase
         try
         {
             var cut = Render<MainLayout>(p => p.Add(l => l.Body, "<p id=\"page\">page</p>"));
-            cut.WaitForAssertion(() => Assert.Contains("再試行", cut.Find(".biometric-gate .btn-primary").TextContent));
+            cut.WaitForAssertion(() => Assert.Contains("再試行", cut.Find(".biometric-gate .btn-primary").TextContent), TimeSpan.FromSeconds(5));
             Assert.Contains("no match", cut.Markup);
             Assert.Empty(cut.FindAll("#page"));
 

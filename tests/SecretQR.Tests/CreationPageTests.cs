@@ -63,6 +63,7 @@ public class CreationPageTests : PageTestBase
     [Fact]
     public async Task Csv_ExportAsksThePassword_ImportReplacesEntriesEncrypted()
     {
+        Services.AddSingleton<IQRCodeStorageService>(new FailingStorage(Storage));
         await Keys.SaveKeyAsync(KeyName, "pw");
         await Storage.SaveAsync(new QRCodeEntry { Name = "Kept", Text = "k" });
         var cut = Render<Creation>();
@@ -87,5 +88,26 @@ public class CreationPageTests : PageTestBase
         Assert.Equal(["A", "B"], imported.Select(e => e.Name));
         Assert.Equal("beta", AesEncryptionHelper.Decrypt(imported[1].EncryptedText, "pw"));
         Assert.All(imported, e => Assert.Equal(KeyName, e.EncryptionKeyName));
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("Name,Text\nC,gamma\nFails,x\n", "in.csv"));
+        cut.WaitForElement(".modal input").Input("pw");
+        await Button(cut, "Verify").ClickAsync(new MouseEventArgs());
+        await Button(cut, "Yes").ClickAsync(new MouseEventArgs());
+        Assert.Equal("CSV import failed: disk full", cut.Find(".alert.mt-3").TextContent);
+        Assert.Equal(["A", "B"], (await Storage.GetAllAsync()).Select(e => e.Name));
+    }
+
+    /// <summary>
+    /// The app's storage, except that saving an entry named "Fails" throws.
+    /// </summary>
+    private sealed class FailingStorage(IQRCodeStorageService inner) : IQRCodeStorageService
+    {
+        public Task<List<QRCodeEntry>> GetAllAsync() => inner.GetAllAsync();
+        public Task<QRCodeEntry?> GetByIdAsync(string id) => inner.GetByIdAsync(id);
+        public Task SaveAsync(QRCodeEntry entry) =>
+            entry.Name == "Fails" ? throw new IOException("disk full") : inner.SaveAsync(entry);
+        public Task DeleteAsync(string id) => inner.DeleteAsync(id);
+        public Task<List<string>> GetGroupNamesAsync() => inner.GetGroupNamesAsync();
+        public Task ClearAllAsync() => inner.ClearAllAsync();
     }
 }

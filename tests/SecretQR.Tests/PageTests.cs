@@ -109,7 +109,11 @@ public class PageTests : PageTestBase
         settings.IsBiometricAuthEnabled = true;
         try
         {
+            var check = new TaskCompletionSource<bool>();
+            sensor.Available = check.Task;
             var cut = Render<MainLayout>(p => p.Add(l => l.Body, "<p id=\"page\">page</p>"));
+            Assert.Empty(cut.FindAll("#page"));
+            check.SetResult(true);
             cut.WaitForAssertion(() => Assert.Contains("再試行", cut.Find(".biometric-gate .btn-primary").TextContent), TimeSpan.FromSeconds(5));
             Assert.Contains("no match", cut.Markup);
             Assert.Empty(cut.FindAll("#page"));
@@ -117,6 +121,11 @@ public class PageTests : PageTestBase
             sensor.Succeeds = true;
             await cut.Find(".biometric-gate .btn-primary").ClickAsync(new MouseEventArgs());
             cut.WaitForElement("#page");
+
+            sensor.Available = Task.FromException<bool>(new InvalidOperationException("no sensor"));
+            cut = Render<MainLayout>(p => p.Add(l => l.Body, "<p id=\"page\">page</p>"));
+            Assert.Contains("no sensor", cut.Find(".biometric-gate").TextContent);
+            Assert.Empty(cut.FindAll("#page"));
         }
         finally
         {
@@ -127,8 +136,9 @@ public class PageTests : PageTestBase
     private sealed class FakeBiometric : IBiometricAuthService
     {
         public bool Succeeds { get; set; }
+        public Task<bool> Available { get; set; } = Task.FromResult(true);
 
-        public Task<bool> IsBiometricAvailableAsync() => Task.FromResult(true);
+        public Task<bool> IsBiometricAvailableAsync() => Available;
 
         public Task<BiometricAuthResult> AuthenticateAsync(string reason) =>
             Task.FromResult(new BiometricAuthResult { IsAuthenticated = Succeeds, ErrorMessage = Succeeds ? null : "no match" });

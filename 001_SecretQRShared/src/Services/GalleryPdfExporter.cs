@@ -423,9 +423,9 @@ public static class GalleryPdfExporter
         public byte[] Serialize(int rootObjId)
         {
             using var ms = new MemoryStream();
-            // The second comment line holds high-byte characters that mark the file as binary, but
-            // it is written through Encoding.ASCII like every header.
-            Write(ms, "%PDF-1.4\n%âãÏÓ\n");
+            // The second comment line holds high-byte characters that mark the file as binary, so
+            // it is written through Encoding.Latin1, one byte each, unlike the ASCII headers.
+            ms.Write(Encoding.Latin1.GetBytes("%PDF-1.4\n%âãÏÓ\n"));
 
             var offsets = new long[_objs.Count];
             for (int i = 0; i < _objs.Count; i++)

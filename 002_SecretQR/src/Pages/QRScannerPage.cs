@@ -346,7 +346,7 @@ public class QRScannerPage : ContentPage
 
     /// <summary>
     /// Stops detection while the page is hidden. The torch is turned off only if this page turned
-    /// it on, and the flag is reset so the button state matches on return.
+    /// it on, and the flag and the button's colour are reset so the button state matches on return.
     /// </summary>
     protected override void OnDisappearing()
     {
@@ -360,6 +360,7 @@ public class QRScannerPage : ContentPage
         {
             _cameraView.IsTorchOn = false;
             _isTorchOn = false;
+            if (_torchButton != null) _torchButton.BackgroundColor = Color.FromArgb("#60FFFFFF");
         }
     }
 

@@ -9,7 +9,8 @@ namespace SecretQR.Shared.Components.Layout
     public class MainLayout : global::Microsoft.AspNetCore.Components.LayoutComponentBase, global::System.IDisposable
     {
     private bool isAuthenticated = false;
-    private bool needsAuthentication = false;
+    // 確認が終わるまでは認証が必要とみなし、最初の描画でページ本体を表示しない
+    private bool needsAuthentication = true;
     private bool isAuthenticating = false;
     private bool authError = false;
     private string authMessage = string.Empty;
@@ -128,10 +129,11 @@ namespace SecretQR.Shared.Components.Layout
                 isAuthenticated = true;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // エラーが発生した場合は認証をスキップして続行
-            isAuthenticated = true;
+            // 設定や利用可否の確認に失敗した場合も認証をスキップせず、エラーと再試行を表示
+            authError = true;
+            errorMessage = "認証エラー: " + ex.Message;
         }
     }
 

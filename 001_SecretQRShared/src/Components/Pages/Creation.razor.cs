@@ -1294,11 +1294,13 @@ public class Creation : ComponentBase
         if (csvImportPending == null || csvImportPending.Count == 0)
             return;
 
+        List<QRCodeEntry>? previousEntries = null;
         try
         {
             // All stored entries are cleared before any row is saved. If a save throws partway
-            // through, the old entries are already gone and only the rows saved so far remain; the
-            // status then shows the import error.
+            // through, the catch below puts the old entries back; the status then shows the import
+            // error.
+            previousEntries = await StorageSvc.GetAllAsync();
             await StorageSvc.ClearAllAsync();
 
             // The key is read once before the loop starts. A null password here means no key is
@@ -1344,6 +1346,22 @@ public class Creation : ComponentBase
         }
         catch (Exception ex)
         {
+            // The list on screen was not reloaded, so it shows the entries put back here. If
+            // storage fails again, the import error is still shown.
+            if (previousEntries != null)
+            {
+                try
+                {
+                    await StorageSvc.ClearAllAsync();
+                    foreach (var previous in previousEntries)
+                    {
+                        await StorageSvc.SaveAsync(previous);
+                    }
+                }
+                catch
+                {
+                }
+            }
             statusMessage = string.Format(L["Creation_CsvImportError"], ex.Message);
             statusCss = "alert-danger";
         }

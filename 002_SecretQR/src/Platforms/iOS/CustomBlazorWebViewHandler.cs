@@ -8,8 +8,8 @@ using CoreGraphics;
 namespace SecretQR;
 
 /// <summary>
-/// Supplies the WKWebView for BlazorWebView so its configuration is fixed before the view exists; a
-/// configuration is read only at creation.
+/// Adjusts the WKWebView that the base handler creates for BlazorWebView; only the base's own
+/// configuration carries the app scheme handler and the script message bridge that Blazor needs.
 /// </summary>
 public class CustomBlazorWebViewHandler : BlazorWebViewHandler
 {
@@ -30,7 +30,9 @@ public class CustomBlazorWebViewHandler : BlazorWebViewHandler
             // None lets audio and video start from script without a user tap.
             configuration.MediaTypesRequiringUserActionForPlayback = WKAudiovisualMediaTypes.None;
 
-            var webView = new WKWebView(CGRect.Empty, configuration);
+            // A configuration is read only at creation, and the base builds its view with these
+            // same settings plus its scheme handler and message bridge, so the view comes from it.
+            var webView = base.CreatePlatformView();
 
             // Clear background with Opaque false lets the page background show through instead of
             // a white frame.

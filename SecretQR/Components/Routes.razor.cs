@@ -30,8 +30,8 @@ namespace SecretQR.Components
             __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Routing.Router>(0);
             // Routes are found in the assembly that holds Reader and in the app assembly given as
             // AdditionalAssemblies. A page in any other assembly falls through to NotFound.
-            __builder.AddComponentParameter(1, "AppAssembly", (object)typeof(SecretQR.Shared.Components.Pages.Reader).Assembly);
-            __builder.AddComponentParameter(2, "AdditionalAssemblies", (object)new Assembly[] { typeof(MauiProgram).Assembly });
+            __builder.AddComponentParameter(1, "AppAssembly", typeof(SecretQR.Shared.Components.Pages.Reader).Assembly);
+            __builder.AddComponentParameter(2, "AdditionalAssemblies", new Assembly[] { typeof(MauiProgram).Assembly });
             __builder.AddAttribute(3, "Found", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.RouteData>)((routeData) => (__builder2) =>
             {
                 // Only matched pages are wrapped, so an exception thrown while a page renders
@@ -41,14 +41,14 @@ namespace SecretQR.Components
                 __builder2.AddAttribute(5, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<global::Microsoft.AspNetCore.Components.RouteView>(6);
-                    __builder3.AddComponentParameter(7, "RouteData", (object)routeData);
-                    __builder3.AddComponentParameter(8, "DefaultLayout", (object)typeof(MainLayout));
+                    __builder3.AddComponentParameter(7, "RouteData", routeData);
+                    __builder3.AddComponentParameter(8, "DefaultLayout", typeof(MainLayout));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(9, "\r\n                ");
                     __builder3.OpenComponent<global::Microsoft.AspNetCore.Components.Routing.FocusOnNavigate>(10);
-                    __builder3.AddComponentParameter(11, "RouteData", (object)routeData);
+                    __builder3.AddComponentParameter(11, "RouteData", routeData);
                     // After each navigation, focus moves to the page's first h1.
-                    __builder3.AddComponentParameter(12, "Selector", (object)"h1");
+                    __builder3.AddComponentParameter(12, "Selector", "h1");
                     __builder3.CloseComponent();
                 }));
                 // 🔍 おまけ：ロード中に例外が発生した場合に詳細を出してくれる
@@ -112,7 +112,7 @@ namespace SecretQR.Components
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(47, "\r\n        ");
                 __builder2.OpenComponent<global::Microsoft.AspNetCore.Components.LayoutView>(48);
-                __builder2.AddComponentParameter(49, "Layout", (object)typeof(MainLayout));
+                __builder2.AddComponentParameter(49, "Layout", typeof(MainLayout));
                 __builder2.AddAttribute(50, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.AddMarkupContent(51, "<p role=\"alert\">Sorry, there\'s nothing at this address.</p>");

@@ -68,15 +68,15 @@ namespace SecretQR.Components.Pages
             __builder.OpenElement(14, "tr");
             __builder.AddMarkupContent(15, "<th>プラットフォーム:</th>\r\n                    ");
             __builder.OpenElement(16, "td");
-            // Platform and DeviceType are boxed to object and rendered through ToString.
-            __builder.AddContent(17, (object)DeviceInfo.Platform);
+            // Platform and DeviceType are rendered through ToString.
+            __builder.AddContent(17, DeviceInfo.Platform);
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(18, "\r\n                ");
             __builder.OpenElement(19, "tr");
             __builder.AddMarkupContent(20, "<th>デバイスタイプ:</th>\r\n                    ");
             __builder.OpenElement(21, "td");
-            __builder.AddContent(22, (object)DeviceInfo.DeviceType);
+            __builder.AddContent(22, DeviceInfo.DeviceType);
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(23, "\r\n                ");

@@ -73,7 +73,6 @@ public partial class MainPage : ContentPage
 	/// </summary>
 	private void OnBlazorWebViewInitialized(object? sender, BlazorWebViewInitializedEventArgs e)
 	{
-		_ = e.WebView != null;
 	}
 
 	/// <summary>

@@ -227,7 +227,7 @@ public class QRScannerPage : ContentPage
 
         // Hidden until a non-URL scan succeeds. The E0 alpha prefix makes the white background
         // mostly opaque so text stays readable over the camera.
-        var resultFrame = new Border
+        return new Border
         {
             IsVisible = false,
             BackgroundColor = Color.FromArgb("#E0FFFFFF"),
@@ -238,19 +238,15 @@ public class QRScannerPage : ContentPage
             HorizontalOptions = LayoutOptions.Fill,
             Content = stack
         };
-
-        return resultFrame;
     }
 
     private View CreateTestAdMobBanner()
     {
-        var adView = new MTAdView
+        return new MTAdView
         {
             HeightRequest = 60,
             HorizontalOptions = LayoutOptions.Fill
         };
-
-        return adView;
     }
 
     protected override async void OnAppearing()

@@ -3,7 +3,6 @@ using Foundation;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using WebKit;
 using UIKit;
-using CoreGraphics;
 
 namespace SecretQR;
 
@@ -17,21 +16,9 @@ public class CustomBlazorWebViewHandler : BlazorWebViewHandler
     {
         try
         {
-            var configuration = new WKWebViewConfiguration();
-
-            // Enable JavaScript
-            configuration.DefaultWebpagePreferences = new WKWebpagePreferences()
-            {
-                AllowsContentJavaScript = true
-            };
-
-            // Enable inline media playback
-            configuration.AllowsInlineMediaPlayback = true;
-            // None lets audio and video start from script without a user tap.
-            configuration.MediaTypesRequiringUserActionForPlayback = WKAudiovisualMediaTypes.None;
-
-            // A configuration is read only at creation, and the base builds its view with these
-            // same settings plus its scheme handler and message bridge, so the view comes from it.
+            // A configuration is read only at creation. The base builds its view with JavaScript
+            // and inline playback on, no user tap needed for media, and its scheme handler and
+            // message bridge, so the view comes from it.
             var webView = base.CreatePlatformView();
 
             // Clear background with Opaque false lets the page background show through instead of

@@ -45,12 +45,12 @@ public static class AesEncryptionHelper
     public static string Decrypt(string cipherTextBase64, string password)
     {
         var combined = Convert.FromBase64String(cipherTextBase64);
+        const int ivSize = 16;
         // The minimum is 32 salt + 16 IV + 16 bytes, since PKCS7 always gives at least one full
         // ciphertext block. Example: 64 bytes of input decode to exactly that.
-        if (combined.Length < SaltSize + 16 + 16)
+        if (combined.Length < SaltSize + ivSize + 16)
             throw new ArgumentException("暗号化データが短すぎます。");
 
-        const int ivSize = 16;
         var salt = new byte[SaltSize];
         var iv = new byte[ivSize];
         var cipherBytes = new byte[combined.Length - SaltSize - ivSize];

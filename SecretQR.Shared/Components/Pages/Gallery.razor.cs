@@ -236,13 +236,13 @@ namespace SecretQR.Shared.Components.Pages
         // プラットフォーム判定。Windows のみ印刷を提供する。
         // ============================================================
         private bool IsWindowsPlatform
-            => DeviceInfo.Platform.ToString().Equals("WinUI", StringComparison.OrdinalIgnoreCase);
+            => DeviceInfo.Platform.Equals("WinUI", StringComparison.OrdinalIgnoreCase);
 
         // ============================================================
         // ブラウザ版 (Platform == Web) では PDF エクスポートを出さない。
         // ============================================================
         private bool IsBrowserPlatform
-            => DeviceInfo.Platform.ToString().Equals("Web", StringComparison.OrdinalIgnoreCase);
+            => DeviceInfo.Platform.Equals("Web", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// Lazily evaluated, so every enumeration (count, Any, foreach, export) re-runs the filter

@@ -21,6 +21,9 @@ public abstract class PageTestBase : BunitContext
     protected PageTestBase()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The first page of a cold test run can wait more than bUnit's default second for the
+        // thread pool; a page that renders in time is not slowed by the longer limit.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         Services.AddFallbackServiceProvider(AppHost.App.Services);
         Storage.ClearAllAsync().GetAwaiter().GetResult();
         Keys.GetKeyNames().ForEach(Keys.DeleteKey);

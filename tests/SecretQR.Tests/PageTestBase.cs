@@ -22,7 +22,8 @@ public abstract class PageTestBase : BunitContext
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
         // The first page of a cold test run can wait more than bUnit's default second for the
-        // thread pool; a page that renders in time is not slowed by the longer limit.
+        // thread pool, and the biometric gate waits 0.8 s before it asks the sensor; a page that
+        // renders in time is not slowed by the longer limit.
         DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         Services.AddFallbackServiceProvider(AppHost.App.Services);
         Storage.ClearAllAsync().GetAwaiter().GetResult();

@@ -114,7 +114,7 @@ public class PageTests : PageTestBase
             var cut = Render<MainLayout>(p => p.Add(l => l.Body, "<p id=\"page\">page</p>"));
             Assert.Empty(cut.FindAll("#page"));
             check.SetResult(true);
-            cut.WaitForAssertion(() => Assert.Contains("再試行", cut.Find(".biometric-gate .btn-primary").TextContent), TimeSpan.FromSeconds(5));
+            cut.WaitForAssertion(() => Assert.Contains("再試行", cut.Find(".biometric-gate .btn-primary").TextContent));
             Assert.Contains("no match", cut.Markup);
             Assert.Empty(cut.FindAll("#page"));
 
